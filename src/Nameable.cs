@@ -1,0 +1,3 @@
+// Nameable.cs
+using UnityEngine;
+public class Nameable : MonoBehaviour { }

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Selectable : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
