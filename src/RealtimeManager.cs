@@ -203,8 +203,8 @@ public class RealtimeManager : MonoBehaviour
                     obj.Data.rotation = obj.transform.rotation;
                     obj.Data.scale = obj.transform.localScale;
 
-                    string json = JsonUtility.ToJson(obj.Data);
-                    SendSpawnUpdate(json);
+                    string objJson = JsonUtility.ToJson(obj.Data);
+                    SendSpawnUpdate(objJson);
                 }
             }
         }
