@@ -18,7 +18,7 @@ public class NetworkManager : MonoBehaviour
     
     [SerializeField] private bool useLocalServer = false;
     private string _prodUrl = "https://api.boardapp.example";
-    private string _devUrl = "http://203.0.113.10";
+    [SerializeField] private string _devUrl = "http://203.0.113.10";
 
     public bool IsMultiplayer { get; set; } = false;
     public string TargetSessionGUID { get; set; }

@@ -27,7 +27,7 @@ public class RealtimeManager : MonoBehaviour
     public GameObject polePrefab;
 
     private WebSocket websocket;
-    private string serverUrl = "wss://api.board-live.example/ws";
+    [SerializeField] private string serverUrl = "wss://api.board-live.example/ws";
 
     private string _currentSessionGUID;
     private bool _isReconnecting = false;
