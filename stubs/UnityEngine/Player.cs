@@ -51,7 +51,6 @@ namespace UnityEngine
 
         public static void Reset(string dataPath = null)
         {
-            SynchronizationContext.SetSynchronizationContext(s_Context);
             foreach (GameObject go in new List<GameObject>(s_Objects))
                 if (go.m_Transform.m_Parent == null) DestroyNow(go);
             s_Objects.Clear();
@@ -85,10 +84,17 @@ namespace UnityEngine
             while (!QuitRequested) Step();
         }
 
-        // One frame, paced to FrameSeconds of real time.
+        // One frame, paced to FrameSeconds of real time, on the main-thread SynchronizationContext.
         public static void Step()
         {
+            SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(s_Context);
+            try { Frame(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
+
+        static void Frame()
+        {
             double now = s_Clock.Elapsed.TotalSeconds;
             double wait = s_LastFrame + FrameSeconds - now;
             if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
