@@ -165,7 +165,7 @@ public class RealtimeManager : MonoBehaviour
                     {
                         foreach (var p in boardObjData.ropePoints)
                         {
-                            Vector3 polePos = p - new Vector3(0f, 1.05f, 0f);
+                            Vector3 polePos = newObj.transform.TransformPoint(p - new Vector3(0f, 1.05f, 0f));
                             GameObject pole = Instantiate(polePrefab, polePos, Quaternion.identity);
                             pole.transform.SetParent(newObj.transform);
                         }

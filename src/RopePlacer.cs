@@ -167,7 +167,7 @@ public class RopePlacer : MonoBehaviour
             data.objectId = Guid.NewGuid().ToString();
             data.prefabId = "rope";
             data.objectName = "Seil";
-            data.position = Vector3.zero; // Da wir den Pivot bereits zurücksetzen
+            data.position = _currentRopeObj.transform.position; // Pivot liegt nach RecenterPivot in der Mitte
             data.rotation = Quaternion.identity;
             data.scale = Vector3.one;
             data.color = Color.white;

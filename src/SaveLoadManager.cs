@@ -82,7 +82,7 @@ public class SaveLoadManager : MonoBehaviour
 
         if (shouldAutoSave)
         {
-            if (enableAutoSave) StartCoroutine(AutoSaveLoop());
+            StartCoroutine(AutoSaveLoop());
         }
         else
         {
@@ -160,7 +160,7 @@ public class SaveLoadManager : MonoBehaviour
     // CUSTOM COROUTINE
     private IEnumerator AutoSaveLoop()
     {
-        while (enableAutoSave)
+        while (true)
         {
             yield return new WaitForSeconds(autoSaveInterval);
 
@@ -169,7 +169,7 @@ public class SaveLoadManager : MonoBehaviour
             bool canSave = !string.IsNullOrEmpty(NetworkManager.Instance.CurrentAuthToken);
             bool hasObjects = boardObjectController.GetAllBoardObjects().Count > 0;
 
-            if (canSave && hasObjects)
+            if (enableAutoSave && canSave && hasObjects)
             {
                 SaveCurrentSession();
             }
@@ -445,7 +445,7 @@ public class SaveLoadManager : MonoBehaviour
                             // Point kommt auf Kopfhöhe. Bei -1.05 sitzt die Seilverankerung im Pfosten.
                             Vector3 polePos = point - new Vector3(0, 1.05f, 0);
 
-                            GameObject newPole = Instantiate(polePrefab, polePos, Quaternion.identity);
+                            GameObject newPole = Instantiate(polePrefab, newObj.transform.TransformPoint(polePos), Quaternion.identity);
                             newPole.transform.SetParent(newObj.transform);
                         }
                     }

@@ -677,7 +677,7 @@ public class UIManager : MonoBehaviour
         LocalizedText btnLoc = confirmButtonText.GetComponent<LocalizedText>();
         if (btnLoc != null) btnLoc.SetKey(buttonLabelKey);
 
-        saveLoadInput.text = ""; 
+        if (!_isSaveMode) saveLoadInput.text = ""; 
 
         RefreshSaveList(); 
     }

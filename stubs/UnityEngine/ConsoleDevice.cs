@@ -34,6 +34,14 @@ namespace UnityEngine
             do Player.Step(); while (!Idle && !Player.QuitRequested);
         }
 
+        internal static void Reset()
+        {
+            while (s_Commands.TryDequeue(out _)) { }
+            s_Steps.Clear();
+            s_Hovered.Clear();
+            s_Pressed = null;
+        }
+
         internal static void BeginFrame()
         {
             EventSystem.s_PointerOverUI = HitTest(Input.s_MousePosition) != null;
@@ -66,8 +74,9 @@ namespace UnityEngine
                     List<KeyCode> keys = new List<KeyCode>();
                     foreach (string k in a[1].Split('+')) keys.Add((KeyCode)Enum.Parse(typeof(KeyCode), k, true));
                     s_Steps.Enqueue(() => { foreach (KeyCode k in keys) { Input.s_Down.Add(k); Input.s_Held.Add(k); } });
-                    if (a.Length > 2) Hold(F(a[2]), () => { });
-                    s_Steps.Enqueue(() => { foreach (KeyCode k in keys) { Input.s_Held.Remove(k); Input.s_Up.Add(k); } });
+                    Action release = () => { foreach (KeyCode k in keys) { Input.s_Held.Remove(k); Input.s_Up.Add(k); } };
+                    if (a.Length > 2) Hold(F(a[2]), () => { }, release);
+                    else s_Steps.Enqueue(release);
                     break;
                 case "mouse":
                     int button = int.Parse(a[1]);
@@ -95,7 +104,8 @@ namespace UnityEngine
             }
         }
 
-        static void Hold(float seconds, Action each)
+        // Repeats each frame until the time is over, then queues the step that follows (the queue holds nothing else).
+        static void Hold(float seconds, Action each, Action then = null)
         {
             float end = -1f;
             Action step = null;
@@ -104,6 +114,7 @@ namespace UnityEngine
                 if (end < 0f) end = Time.time + seconds;
                 each();
                 if (Time.time < end) s_Steps.Enqueue(step);
+                else if (then != null) s_Steps.Enqueue(then);
             };
             s_Steps.Enqueue(step);
         }
@@ -246,9 +257,10 @@ namespace UnityEngine
             int index = 1, hash = name.LastIndexOf('#');
             if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index)) name = name.Substring(0, hash);
             else index = 1;
-            foreach (GameObject go in Elements())
-                if ((go.name == name || (go.GetComponent<TMP_Text>() == null && Label(go) == name)) && --index == 0) return go;
-            return null;
+            // An element's own name wins over a label (a panel's first child label is not the panel's name).
+            List<GameObject> found = Elements().FindAll(go => go.name == name);
+            if (found.Count == 0) found = Elements().FindAll(go => go.GetComponent<TMP_Text>() == null && Label(go) == name);
+            return index >= 1 && index <= found.Count ? found[index - 1] : null;
         }
 
         public static string Show()

@@ -63,6 +63,7 @@ namespace UnityEngine
             Application.s_DataPath = dataPath;
             PlayerPrefs.s_Values = null;
             Input.Reset();
+            ConsoleDevice.Reset();
             EventSystems.EventSystem.ResetState();
             Time.s_FrameCount = 0;
             s_LastFrame = s_Clock.Elapsed.TotalSeconds;
