@@ -74,7 +74,7 @@ namespace UnityEngine
                     List<KeyCode> keys = new List<KeyCode>();
                     foreach (string k in a[1].Split('+')) keys.Add((KeyCode)Enum.Parse(typeof(KeyCode), k, true));
                     s_Steps.Enqueue(() => { foreach (KeyCode k in keys) { Input.s_Down.Add(k); Input.s_Held.Add(k); } });
-                    Action release = () => { foreach (KeyCode k in keys) { Input.s_Held.Remove(k); Input.s_Up.Add(k); } };
+                    Action release = () => { foreach (KeyCode k in keys) { Input.s_Held.Remove(k); } };
                     if (a.Length > 2) Hold(F(a[2]), () => { }, release);
                     else s_Steps.Enqueue(release);
                     break;

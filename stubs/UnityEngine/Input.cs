@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>();
         internal static readonly bool[] s_MouseHeld = new bool[3], s_MouseDown = new bool[3], s_MouseUp = new bool[3];
         internal static Vector3 s_MousePosition;
         internal static Vector2 s_MouseDelta;
@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
         public static bool GetMouseButton(int button) { return s_MouseHeld[button]; }
         public static bool GetMouseButtonDown(int button) { return s_MouseDown[button]; }
         public static bool GetMouseButtonUp(int button) { return s_MouseUp[button]; }
@@ -46,7 +45,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             s_Down.Clear();
-            s_Up.Clear();
             for (int i = 0; i < 3; i++) { s_MouseDown[i] = false; s_MouseUp[i] = false; }
             s_MouseDelta = Vector2.zero;
             s_Scroll = 0f;

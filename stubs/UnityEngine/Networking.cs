@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
         public override bool isDone { get { return m_Task.IsCompleted; } }
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -85,7 +85,5 @@ namespace UnityEngine.Networking
                 error = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
             }
         }
-
-        public void Dispose() { }
     }
 }

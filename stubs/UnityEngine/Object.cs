@@ -87,8 +87,6 @@ namespace UnityEngine
             Player.RefreshActivation(this);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
-
         internal void Attach(Component c)
         {
             c.m_GameObject = this;
@@ -173,7 +171,6 @@ namespace UnityEngine
         public Transform transform { get { return m_GameObject.m_Transform; } }
         public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
         public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-        public bool CompareTag(string t) { return m_GameObject.tag == t; }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
@@ -207,8 +204,6 @@ namespace UnityEngine
         internal bool m_Awoken, m_OnEnabled, m_Started;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Player.StartCoroutine(this, routine); }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_Done = true; }
-        public void StopAllCoroutines() { Player.StopCoroutines(this); }
     }
 
     public class YieldInstruction { }
@@ -248,7 +243,6 @@ namespace UnityEngine
         public Transform root { get { return m_GameObject.root.m_Transform; } }
 
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
 

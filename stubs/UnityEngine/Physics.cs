@@ -13,7 +13,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
         public static int NameToLayer(string layerName) { return System.Array.IndexOf(s_Names, layerName); }
-        public static string LayerToName(int layer) { return s_Names[layer]; }
 
         public static int GetMask(params string[] layerNames)
         {

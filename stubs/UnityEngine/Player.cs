@@ -427,7 +427,6 @@ namespace UnityEngine
             readonly ConcurrentQueue<KeyValuePair<SendOrPostCallback, object>> m_Queue = new ConcurrentQueue<KeyValuePair<SendOrPostCallback, object>>();
 
             public override void Post(SendOrPostCallback d, object state) { m_Queue.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state)); }
-            public override SynchronizationContext CreateCopy() { return this; }
 
             public void Run()
             {
@@ -449,7 +448,6 @@ namespace UnityEngine
         internal static int s_FrameCount;
         public static float time { get { return s_Time; } }
         public static float deltaTime { get; internal set; }
-        public static int frameCount { get { return s_FrameCount; } }
     }
 
     public static class Screen

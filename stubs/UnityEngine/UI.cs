@@ -59,7 +59,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_Calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
         public void RemoveAllListeners() { m_Calls.Clear(); }
         public void Invoke() { foreach (UnityAction call in m_Calls.ToArray()) call(); }
     }
@@ -69,7 +68,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
         public void RemoveAllListeners() { m_Calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in m_Calls.ToArray()) call(arg0); }
     }
@@ -99,7 +97,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
 
         public GameObject currentSelectedGameObject { get { return s_Selected != null && s_Selected.activeInHierarchy ? s_Selected : null; } }
-        public void SetSelectedGameObject(GameObject selected) { s_Selected = selected; }
         public bool IsPointerOverGameObject() { return s_PointerOverUI; }
 
         internal static void Select(GameObject selected) { s_Selected = selected; }
