@@ -52,7 +52,6 @@ class Backend
     class Save { public string guid, save_name, save_data; public long last_modified; }
     class Member { public WebSocket Ws; public readonly SemaphoreSlim SendLock = new SemaphoreSlim(1, 1); }
 
-    const int MaxMessage = 4 << 20;
     static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true };
     readonly object _lock = new object();
     readonly Dictionary<string, string> _passwords = new Dictionary<string, string>();
@@ -166,7 +165,6 @@ class Backend
                 {
                     res = await ws.ReceiveAsync(buf, _stop);
                     ms.Write(buf, 0, res.Count);
-                    if (ms.Length > MaxMessage) throw new InvalidDataException("message too big");
                 }
                 while (!res.EndOfMessage);
                 if (res.MessageType == WebSocketMessageType.Close) break;
@@ -179,7 +177,7 @@ class Backend
         }
         catch (Exception)
         {
-            // Aborted socket, server stopping or oversized message: the member just leaves.
+            // Aborted socket or server stopping: the member just leaves.
         }
         finally
         {
