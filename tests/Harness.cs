@@ -1,9 +1,13 @@
 // Test harness: a backend stand-in on a free loopback port, a fresh save folder, and the start's scenes driven
 // frame by frame through the console device.
 using System;
+using System.Collections;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Text;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -74,6 +78,33 @@ public sealed class Harness : IDisposable
         SceneManager.LoadScene("SampleScene");
         Until(() => Scene == "SampleScene");
         Frames(3);
+    }
+
+    // Runs one of NetworkManager's coroutines as the program does and answers what it called back.
+    public T Call<T>(Func<Action<T>, IEnumerator> routine)
+    {
+        bool done = false;
+        T result = default;
+        NetworkManager.Instance.StartCoroutine(routine(r => { result = r; done = true; }));
+        Until(() => done);
+        return result;
+    }
+
+    // Another user, registered over plain HTTP: answers the token.
+    public string Token(string user)
+    {
+        using HttpClient http = new HttpClient();
+        string body = "{\"username\":\"" + user + "\",\"password\":\"pass1\"}";
+        HttpResponseMessage reply = http.PostAsync(Url + "/register", new StringContent(body, Encoding.UTF8, "application/json")).Result;
+        return JsonUtility.FromJson<AuthResponseData>(reply.Content.ReadAsStringAsync().Result).token;
+    }
+
+    // A plain websocket member of a room.
+    public ClientWebSocket Join(string room, string token)
+    {
+        ClientWebSocket ws = new ClientWebSocket();
+        ws.ConnectAsync(new Uri(Url.Replace("http", "ws") + "/ws/" + room + "?token=" + token), default).Wait();
+        return ws;
     }
 
     public void Dispose()

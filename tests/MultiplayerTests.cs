@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net.Http;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -17,16 +16,12 @@ public class MultiplayerTests
 {
     sealed class Peer : IDisposable
     {
-        readonly ClientWebSocket _ws = new ClientWebSocket();
+        readonly ClientWebSocket _ws;
         readonly ConcurrentQueue<string> _got = new ConcurrentQueue<string>();
 
         public Peer(Harness h, string room, string user)
         {
-            using HttpClient http = new HttpClient();
-            string body = "{\"username\":\"" + user + "\",\"password\":\"pass\",\"hwid\":\"x\"}";
-            string reply = http.PostAsync(h.Url + "/register", new StringContent(body, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
-            string token = JsonUtility.FromJson<AuthResponseData>(reply).token;
-            _ws.ConnectAsync(new Uri(h.Url.Replace("http", "ws") + "/ws/" + room + "?token=" + token), CancellationToken.None).Wait();
+            _ws = h.Join(room, h.Token(user));
             Task.Run(async () =>
             {
                 byte[] buf = new byte[8192];

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -47,18 +46,9 @@ public class SaveTests
         return CryptoManager.Encrypt(JsonUtility.ToJson(new SaveData { guid = guid, saveName = guid, lastModified = time }), CryptoManager.DeriveKeyFromPassword(password));
     }
 
-    static T Call<T>(Harness h, Func<Action<T>, IEnumerator> call)
-    {
-        bool done = false;
-        T result = default;
-        NetworkManager.Instance.StartCoroutine(call(r => { result = r; done = true; }));
-        h.Until(() => done);
-        return result;
-    }
-
-    static List<string> Cloud(Harness h) { return Call<List<CloudSaveMeta>>(h, NetworkManager.Instance.GetCloudSaves).Select(m => m.guid + ":" + m.save_name).OrderBy(n => n).ToList(); }
-    static string CloudText(Harness h, string guid) { return Call<string>(h, cb => NetworkManager.Instance.LoadCloudSaveContent(guid, cb)); }
-    static void Upload(Harness h, string guid, long time, string text) { Assert.True(Call<bool>(h, cb => NetworkManager.Instance.UploadSaveGame(guid, time, guid, text, cb))); }
+    static List<string> Cloud(Harness h) { return h.Call<List<CloudSaveMeta>>(NetworkManager.Instance.GetCloudSaves).Select(m => m.guid + ":" + m.save_name).OrderBy(n => n).ToList(); }
+    static string CloudText(Harness h, string guid) { return h.Call<string>(cb => NetworkManager.Instance.LoadCloudSaveContent(guid, cb)); }
+    static void Upload(Harness h, string guid, long time, string text) { Assert.True(h.Call<bool>(cb => NetworkManager.Instance.UploadSaveGame(guid, time, guid, text, cb))); }
 
     [Fact]
     public void SaveNamesADraftOverwritesAClickedSlotAndSavesACopyEncryptedLocallyAndInTheCloud()

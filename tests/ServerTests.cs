@@ -1,5 +1,3 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.WebSockets;
@@ -17,21 +15,21 @@ public class ServerTests
     {
         using Harness h = new Harness();
         NetworkManager nm = NetworkManager.Instance;
-        Assert.False(Call<bool>(h, cb => nm.UploadSaveGame("g1", 1, "First", "x", cb)));
-        Assert.False(Call<bool>(h, cb => nm.DeleteCloudSave("g1", cb)));
+        Assert.False(h.Call<bool>(cb => nm.UploadSaveGame("g1", 1, "First", "x", cb)));
+        Assert.False(h.Call<bool>(cb => nm.DeleteCloudSave("g1", cb)));
 
-        Post(h, "/save", "{\"guid\":\"bob1\",\"save_name\":\"Bob\",\"save_data\":\"b\",\"last_modified\":5}", Register(h, "bob"));
+        Post(h, "/save", "{\"guid\":\"bob1\",\"save_name\":\"Bob\",\"save_data\":\"b\",\"last_modified\":5}", h.Token("bob"));
         h.SignIn();
         string data = "{\"objects\":[{\"name\":\"K\u00f6nig \\\"A\\\"\"}]}";
-        Assert.True(Call<bool>(h, cb => nm.UploadSaveGame("g1", 1234567890123, "First", data, cb)));
-        List<CloudSaveMeta> list = Call<List<CloudSaveMeta>>(h, cb => nm.GetCloudSaves(cb));
+        Assert.True(h.Call<bool>(cb => nm.UploadSaveGame("g1", 1234567890123, "First", data, cb)));
+        List<CloudSaveMeta> list = h.Call<List<CloudSaveMeta>>(cb => nm.GetCloudSaves(cb));
         CloudSaveMeta meta = Assert.Single(list);
         Assert.Equal(("g1", "First", 1234567890123L), (meta.guid, meta.save_name, meta.last_modified));
-        Assert.Equal(data, Call<string>(h, cb => nm.LoadCloudSaveContent("g1", cb)));
+        Assert.Equal(data, h.Call<string>(cb => nm.LoadCloudSaveContent("g1", cb)));
 
-        Assert.True(Call<bool>(h, cb => nm.DeleteCloudSave("g1", cb)));
-        Assert.Null(Call<string>(h, cb => nm.LoadCloudSaveContent("g1", cb)));
-        Assert.Empty(Call<List<CloudSaveMeta>>(h, cb => nm.GetCloudSaves(cb)));
+        Assert.True(h.Call<bool>(cb => nm.DeleteCloudSave("g1", cb)));
+        Assert.Null(h.Call<string>(cb => nm.LoadCloudSaveContent("g1", cb)));
+        Assert.Empty(h.Call<List<CloudSaveMeta>>(cb => nm.GetCloudSaves(cb)));
     }
 
     [Fact]
@@ -40,13 +38,12 @@ public class ServerTests
         using Harness h = new Harness();
         h.SignIn();
         const string code = "ROOM42";
-        Assert.False(Call<bool>(h, cb => NetworkManager.Instance.CheckRoomExists(code, cb)));
+        Assert.False(h.Call<bool>(cb => NetworkManager.Instance.CheckRoomExists(code, cb)));
         h.OpenBoard(true, true, code);
         h.Until(() => h.Log.ToString().Contains("Verbindung hergestellt!"));
-        Assert.True(Call<bool>(h, cb => NetworkManager.Instance.CheckRoomExists(code, cb)));
+        Assert.True(h.Call<bool>(cb => NetworkManager.Instance.CheckRoomExists(code, cb)));
 
-        using ClientWebSocket bob = new ClientWebSocket();
-        bob.ConnectAsync(new Uri(h.Url.Replace("http", "ws") + "/ws/" + code + "?token=" + Register(h, "bob")), CancellationToken.None).GetAwaiter().GetResult();
+        using ClientWebSocket bob = h.Join(code, h.Token("bob"));
         GameObject piece = new GameObject("piece");
         piece.transform.position = new Vector3(1, 2, 3);
         piece.AddComponent<BoardObject>().Data = new BoardObjectData { objectId = "p1" };
@@ -65,22 +62,6 @@ public class ServerTests
         string[] heard = h.Log.ToString().Split("Nachricht vom Server: ");
         Assert.Equal(2, heard.Length);
         Assert.StartsWith(back, heard[1]);
-    }
-
-    // Runs a NetworkManager coroutine as the program does and returns what it called back.
-    static T Call<T>(Harness h, Func<Action<T>, IEnumerator> routine)
-    {
-        bool done = false;
-        T result = default;
-        NetworkManager.Instance.StartCoroutine(routine(r => { result = r; done = true; }));
-        h.Until(() => done);
-        return result;
-    }
-
-    static string Register(Harness h, string name)
-    {
-        string body = Post(h, "/register", "{\"username\":\"" + name + "\",\"password\":\"pw12\"}", null);
-        return JsonUtility.FromJson<AuthResponseData>(body).token;
     }
 
     static string Post(Harness h, string path, string json, string token)

@@ -1,9 +1,6 @@
-using System;
 using System.Net;
 using System.Net.Http;
 using System.Net.WebSockets;
-using System.Text;
-using System.Text.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -27,17 +24,6 @@ public class StartTests
         typeof(NetworkManager).GetProperty("IsLicenseActive").SetValue(NetworkManager.Instance, true);
         SceneManager.LoadScene("MainMenu");
         h.Frames(3);
-    }
-
-    // A room made live by a second user's plain websocket.
-    static ClientWebSocket LiveRoom(Harness h, string room)
-    {
-        using HttpClient http = new HttpClient();
-        HttpResponseMessage r = http.PostAsync(h.Url + "/register", new StringContent("{\"username\":\"carol\",\"password\":\"pass1\"}", Encoding.UTF8, "application/json")).Result;
-        string token = JsonDocument.Parse(r.Content.ReadAsStringAsync().Result).RootElement.GetProperty("token").GetString();
-        ClientWebSocket ws = new ClientWebSocket();
-        ws.ConnectAsync(new Uri(h.Url.Replace("http", "ws") + "/ws/" + room + "?token=" + token), default).Wait();
-        return ws;
     }
 
     [Fact]
@@ -93,7 +79,7 @@ public class StartTests
     public void GuestIsLockedOutOfSoloHostAndJoinAndALicenceUnlocks()
     {
         using Harness h = new Harness();
-        using ClientWebSocket ws = LiveRoom(h, "ROOM42");
+        using ClientWebSocket ws = h.Join("ROOM42", h.Token("carol"));
         SignIn(h);
         string screen = h.Show();
         Assert.Contains("Button Solo \"Solo\" (locked)", screen);
@@ -142,7 +128,7 @@ public class StartTests
     public void JoinIgnoresShortCodesRefusesUnknownRoomsAndEntersALiveOne()
     {
         using Harness h = new Harness();
-        using ClientWebSocket ws = LiveRoom(h, "ROOM42");
+        using ClientWebSocket ws = h.Join("ROOM42", h.Token("carol"));
         SignIn(h);
         License(h);
         h.Run("click Multiplayer; type JoinCode ROOM4; click Join");
