@@ -44,7 +44,7 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
-            EventSystem.s_PointerOverUI = HitTest(Input.s_MousePosition) != null;
+            MoveTo(Input.s_MousePosition);
             if (s_Steps.Count == 0 && s_Commands.TryDequeue(out string command))
             {
                 try { Expand(command); }
