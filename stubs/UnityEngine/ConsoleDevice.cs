@@ -75,7 +75,7 @@ namespace UnityEngine
                     foreach (string k in a[1].Split('+')) keys.Add((KeyCode)Enum.Parse(typeof(KeyCode), k, true));
                     s_Steps.Enqueue(() => { foreach (KeyCode k in keys) { Input.s_Down.Add(k); Input.s_Held.Add(k); } });
                     Action release = () => { foreach (KeyCode k in keys) { Input.s_Held.Remove(k); } };
-                    if (a.Length > 2) Hold(F(a[2]), () => { }, release);
+                    if (a.Length > 2) Hold(F(a[2]), release);
                     else s_Steps.Enqueue(release);
                     break;
                 case "mouse":
@@ -99,20 +99,19 @@ namespace UnityEngine
                     float delta = F(a[1]);
                     s_Steps.Enqueue(() => Input.s_Scroll = delta);
                     break;
-                case "wait": Hold(F(a[1]), () => { }); break;
+                case "wait": Hold(F(a[1])); break;
                 default: throw new FormatException();
             }
         }
 
-        // Repeats each frame until the time is over, then queues the step that follows (the queue holds nothing else).
-        static void Hold(float seconds, Action each, Action then = null)
+        // Idles frame by frame until the time is over, then queues the step that follows (the queue holds nothing else).
+        static void Hold(float seconds, Action then = null)
         {
             float end = -1f;
             Action step = null;
             step = () =>
             {
                 if (end < 0f) end = Time.time + seconds;
-                each();
                 if (Time.time < end) s_Steps.Enqueue(step);
                 else if (then != null) s_Steps.Enqueue(then);
             };

@@ -37,7 +37,6 @@ namespace UnityEngine
             foreach (GameObject go in Player.SceneObjects())
             {
                 if (!go.activeInHierarchy) continue;
-                if (typeof(T) == typeof(GameObject)) return go as T;
                 foreach (Component c in go.m_Components)
                     if (c is T t && !c.m_Destroyed) return t;
             }

@@ -83,6 +83,7 @@ namespace UnityEngine
             reader.IsBackground = true;
             reader.Start();
             while (!QuitRequested) Step();
+            foreach (MonoBehaviour mb in LiveBehaviours()) Send(mb, "OnApplicationQuit");
         }
 
         // One frame, paced to FrameSeconds of real time, on the main-thread SynchronizationContext.
@@ -156,8 +157,6 @@ namespace UnityEngine
                     if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroy && !go.m_Asset) DestroyNow(go);
                 LoadSceneNow(scene);
             }
-            if (QuitRequested)
-                foreach (MonoBehaviour mb in LiveBehaviours()) Send(mb, "OnApplicationQuit");
         }
 
         static void LoadSceneNow(int index)
@@ -259,7 +258,6 @@ namespace UnityEngine
             {
                 if (mb.m_OnEnabled) { mb.m_OnEnabled = false; Send(mb, "OnDisable"); }
                 if (mb.m_Awoken) Send(mb, "OnDestroy");
-                StopCoroutines(mb);
             }
             c.m_Destroyed = true;
             if (!(c is Transform)) c.m_GameObject.m_Components.Remove(c);
@@ -380,12 +378,6 @@ namespace UnityEngine
             Advance(co);
             if (!co.m_Done) s_Coroutines.Add(co);
             return co;
-        }
-
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine co in s_Coroutines)
-                if (co.m_Owner == (object)owner) co.m_Done = true;
         }
 
         static void Advance(Coroutine co)
