@@ -28,6 +28,11 @@ public class NetworkInterpolator : MonoBehaviour
         _hasTarget = true;
     }
 
+    // Ziel, das noch aussteht, sonst die aktuelle Lage (Nachrichten tragen nur einen Teil)
+    public Vector3 TargetPosition => _hasTarget ? _targetPosition : transform.position;
+    public Quaternion TargetRotation => _hasTarget ? _targetRotation : transform.rotation;
+    public Vector3 TargetScale => _hasTarget ? _targetScale : transform.localScale;
+
     void Update()
     {
         if (!_hasTarget) return;
@@ -46,5 +51,14 @@ public class NetworkInterpolator : MonoBehaviour
         // 2. Rotation & Scale glätten
         transform.rotation = Quaternion.Slerp(transform.rotation, _targetRotation, Time.deltaTime * smoothSpeed);
         transform.localScale = Vector3.Lerp(transform.localScale, _targetScale, Time.deltaTime * smoothSpeed);
+
+        // 3. Ziel erreicht -> loslassen, damit lokale Änderungen danach bleiben
+        if (transform.position == _targetPosition && transform.rotation == _targetRotation && transform.localScale == _targetScale)
+        {
+            transform.position = _targetPosition;
+            transform.rotation = _targetRotation;
+            transform.localScale = _targetScale;
+            _hasTarget = false;
+        }
     }
 }

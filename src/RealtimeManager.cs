@@ -227,7 +227,7 @@ public class RealtimeManager : MonoBehaviour
                 if (data.position == null || data.position.Length < 3) return;
                 Vector3 pos = new Vector3(data.position[0], data.position[1], data.position[2]);
                 if (netInter != null)
-                    netInter.SetTargetTransform(pos, targetObj.transform.rotation, targetObj.transform.localScale);
+                    netInter.SetTargetTransform(pos, netInter.TargetRotation, netInter.TargetScale);
                 else
                     targetObj.transform.position = pos;
             }
@@ -236,7 +236,7 @@ public class RealtimeManager : MonoBehaviour
                 if (data.rotation == null || data.rotation.Length < 3) return;
                 Quaternion rot = Quaternion.Euler(data.rotation[0], data.rotation[1], data.rotation[2]);
                 if (netInter != null)
-                    netInter.SetTargetTransform(targetObj.transform.position, rot, targetObj.transform.localScale);
+                    netInter.SetTargetTransform(netInter.TargetPosition, rot, netInter.TargetScale);
                 else
                     targetObj.transform.rotation = rot;
             }
@@ -245,7 +245,7 @@ public class RealtimeManager : MonoBehaviour
                 if (data.scale == null || data.scale.Length < 3) return;
                 Vector3 sc = new Vector3(data.scale[0], data.scale[1], data.scale[2]);
                 if (netInter != null)
-                    netInter.SetTargetTransform(targetObj.transform.position, targetObj.transform.rotation, sc);
+                    netInter.SetTargetTransform(netInter.TargetPosition, netInter.TargetRotation, sc);
                 else
                     targetObj.transform.localScale = sc;
             }
@@ -381,8 +381,9 @@ public class RealtimeManager : MonoBehaviour
 
         for (int attempts = 0; attempts < MAX_RETRIES && _isReconnecting; attempts++)
         {
-            Debug.Log($"Versuche Reconnect... ({attempts + 1}/{MAX_RETRIES})");
             yield return new WaitForSeconds(2f);
+            if (!_isReconnecting) break;
+            Debug.Log($"Versuche Reconnect... ({attempts + 1}/{MAX_RETRIES})");
             ConnectToSession(_currentSessionGUID);
         }
         if (_isReconnecting)

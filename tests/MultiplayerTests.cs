@@ -145,10 +145,14 @@ public class MultiplayerTests
         h.Until(() => fig.transform.position.x > 1f);
         Assert.InRange(fig.transform.position.x, 1.01f, 1.9f);
         h.Until(() => fig.transform.position == new Vector3(2, 0, 1));
+        // A second change while the first is still smoothed keeps the first one's target.
         host.Send(new ObjectUpdateMessage { type = "rotate", objectId = "f", rotation = new[] { 0f, 90f, 0f } });
-        h.Until(() => Quaternion.Angle(fig.transform.rotation, Quaternion.Euler(0, 90, 0)) < 0.1f);
         host.Send(new ObjectUpdateMessage { type = "scale", objectId = "f", scale = new[] { 2f, 2f, 2f } });
-        h.Until(() => fig.transform.localScale == new Vector3(2, 2, 2));
+        h.Until(() => fig.transform.localScale == new Vector3(2, 2, 2) && fig.transform.rotation == Quaternion.Euler(0, 90, 0));
+        // Once there, the object is let go: a local change stays and reaches the host.
+        h.Run("wait 0.4; mouse 0 " + At(fig.transform.position + Vector3.up) + "; scroll 1; wait 0.3");
+        Assert.Equal(2.2f, fig.transform.localScale.x, 3);
+        Assert.Equal(2.2f, host.Next(h, "scale").scale[0], 3);
         host.Send(new ObjectUpdateMessage { type = "color", objectId = "f", color = new[] { 0f, 0f, 1f, 1f } });
         host.Send(new ObjectUpdateMessage { type = "name", objectId = "f", textData = "Frodo" });
         h.Until(() => fig.GetComponent<BoardObject>().Data.objectName == "Frodo");
@@ -171,6 +175,8 @@ public class MultiplayerTests
         // The stand-in forgets users and tokens on a restart, a real server keeps them: sign in again on the new one.
         NetworkManager.Instance.StartCoroutine(NetworkManager.Instance.SendAuthRequest("/register", "alice", "secret", (m, ok) => { }));
         Connected(h, 2);
+        h.Run("wait 2.5");
+        Assert.Equal(3, h.Log.ToString().Split("Verbindung hergestellt!").Length);
         using Peer client = new Peer(h, "RETRY1", "bob");
         h.Run("click MenuButton; click Clear");
         client.Next(h, "clear_board");
