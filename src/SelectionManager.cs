@@ -38,6 +38,8 @@ public class SelectionManager : MonoBehaviour
 
     private void Update()
     {
+        // Objekt von außen zerstört (Laden, Clear) -> Ring abbauen
+        if (_selectedObject == null && _currentRingInstance != null) DeselectObject();
 
         if (Input.GetKeyDown(KeyCode.Delete))
         {
@@ -306,7 +308,7 @@ public class SelectionManager : MonoBehaviour
 
     public void DeselectObject()
     {
-        if (_selectedObject != null)
+        if (_selectedObject != null || _currentRingInstance != null)
         {
             Destroy(_currentRingInstance);
             _selectedObject = null;
@@ -329,8 +331,11 @@ public class SelectionManager : MonoBehaviour
         // 3) Zielfixierung um die eigene Achse: 
         //    LookAt rotiert das Objekt so, 
         //    dass seine +Z-Achse auf die Richtung
-        //    (hitPoint – position) zeigt
+        //    (hitPoint – position) zeigt; übernommen wird nur die Drehung
+        //    um die Hochachse, die Neigung (liegende Tische) bleibt
+        Vector3 tilt = _selectedObject.transform.eulerAngles;
         _selectedObject.transform.LookAt(hitPoint);
+        _selectedObject.transform.rotation = Quaternion.Euler(tilt.x, _selectedObject.transform.eulerAngles.y, tilt.z);
 
         // 4) Netzwerk-Sync wie gehabt
         if (RealtimeManager.Instance != null)

@@ -897,6 +897,7 @@ public void OnBackdropClicked()
                     // Hier rufen wir die neue Methode im SaveLoadManager auf. WICHTIG: Die Live-Session bleibt unverändert.
                     saveLoadManager.LoadBoardStateFromJson(jsonContent);
                     saveLoadPanel.SetActive(false);
+                    if (backdrop != null) backdrop.SetActive(false);
                 }
             }));
         }

@@ -76,6 +76,10 @@ public class BoardTests
         Assert.False(ui.colorPickerGroup.activeSelf);
         h.Run("click Accept; mouse 0 " + At(-3f, 0f));
         Assert.True(Objects()[2].transform.rotation == Quaternion.Euler(90f, 0f, 0f));
+        // The ring turns only the heading: the table stays lying.
+        Vector3 table = Objects()[2].transform.position;
+        h.Run("wait 0.4; mouse 0 " + At(-3f, 0f, 1f) + "; wait 0.4; drag 0 " + At(table.x + 1.1f, table.z, 0.1f) + " " + At(table.x + 6f, table.z));
+        Assert.True(Objects()[2].transform.rotation == Quaternion.Euler(90f, 90f, 0f), Objects()[2].transform.eulerAngles.ToString());
     }
 
     [Fact]
@@ -143,7 +147,9 @@ public class BoardTests
         RopePlacer ropes = Harness.Find<RopePlacer>();
         h.Run("click MenuButton; click DrawRope");
         Assert.True(ropes.IsDrawing);
+        Quaternion view = Camera.main.transform.rotation;
         h.Run("mouse 0 " + At(-2f, 0f) + "; mouse 0 " + At(2f, 0f) + "; mouse 0 " + At(2f, 3f) + "; key Y; mouse 0 " + At(4f, 3f) + "; key LeftControl+Z; mouse 1 " + At(0f, 0f));
+        Assert.True(Camera.main.transform.rotation == view);
         Assert.False(ropes.IsDrawing);
         BoardObject rope = Assert.Single(Objects());
         Assert.Equal(2, rope.Data.ropePoints.Count);
@@ -283,7 +289,7 @@ public class BoardTests
         Assert.Equal(clear.hoverColor, clear.targetText.color);
         Vector2 centre = Centre(clear);
         ConsoleDevice.Enqueue("drag 0 " + P(centre) + " " + P(centre + new Vector2(0f, -300f)));
-        h.Frames(1);
+        h.Frames(2);
         Assert.Equal(clear.pressedColor, clear.targetText.color);
         h.Run("");
         Assert.Equal(clear.normalColor, clear.targetText.color);

@@ -91,8 +91,9 @@ public class SaveTests
         SaveAs(h, "Alpha");
         SaveAs(h, "Beta");
         File.WriteAllText(Path.Combine(h.DataPath, "foreign.json"), Sealed("foreign", 1, "other"));
-        h.Run("click MenuButton; click Clear");
+        h.Run("click MenuButton; click Clear; click MenuButton");
         Figure(h, "Extra", 640);
+        Assert.NotNull(Harness.Find<SelectionManager>().SelectedObject);
 
         h.Run("click MenuButton; click Load");
         Assert.Equal(new[] { "Alpha", "Beta" }, Slots(true));
@@ -104,6 +105,7 @@ public class SaveTests
         List<Vector3> loaded = Poles();
         Assert.Equal(poles.Count, loaded.Count);
         for (int i = 0; i < poles.Count; i++) Assert.True(Vector3.Distance(poles[i], loaded[i]) < 0.001f, poles[i] + " != " + loaded[i]);
+        Assert.DoesNotContain("SelectionRing", h.Show());
     }
 
     static List<Vector3> Poles()
@@ -210,6 +212,6 @@ public class SaveTests
         h.Run("click Alpha");
         h.Until(() => Names().Count == 1);
         Assert.Equal(new[] { "Bob" }, Names());
-        Assert.False(Harness.Find<UIManager>().saveLoadPanel.activeSelf);
+        Assert.False(Harness.Find<UIManager>().saveLoadPanel.activeSelf || Harness.Find<UIManager>().backdrop.activeSelf);
     }
 }

@@ -81,13 +81,15 @@ namespace UnityEngine
                 case "mouse":
                     int button = int.Parse(a[1]);
                     Vector2 at = new Vector2(F(a[2]), F(a[3]));
-                    s_Steps.Enqueue(() => { MoveTo(at); Press(button); });
+                    s_Steps.Enqueue(() => MoveTo(at));
+                    s_Steps.Enqueue(() => Press(button));
                     s_Steps.Enqueue(() => Release(button));
                     break;
                 case "drag":
                     int b = int.Parse(a[1]);
                     Vector2 from = new Vector2(F(a[2]), F(a[3])), to = new Vector2(F(a[4]), F(a[5]));
-                    s_Steps.Enqueue(() => { MoveTo(from); Press(b); });
+                    s_Steps.Enqueue(() => MoveTo(from));
+                    s_Steps.Enqueue(() => Press(b));
                     for (int i = 1; i <= 10; i++)
                     {
                         Vector2 p = from + (to - from) * (i / 10f);
@@ -274,7 +276,8 @@ namespace UnityEngine
                 if (go.GetComponent<Toggle>() is Toggle toggle) sb.AppendLine("  Toggle " + go.name + " " + (toggle.isOn ? "on" : "off") + locked);
                 else if (go.GetComponent<TMP_InputField>() is TMP_InputField field) sb.AppendLine("  Input " + go.name + " \"" + field.text + "\"" + locked);
                 else if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown dd) sb.AppendLine("  Dropdown " + go.name + " " + dd.value + " " + (dd.value < dd.options.Count ? dd.options[dd.value].text : "") + locked);
-                else if (go.GetComponent<Button>() != null) sb.AppendLine("  Button " + go.name + " \"" + Label(go) + "\"" + locked);
+                else if (go.GetComponent<Button>() != null) sb.AppendLine("  Button " + go.name + " " + (Label(go) == "" && go.GetComponent<Image>() is Image face
+                    ? ColorUtility.ToHtmlStringRGBA(face.color) : "\"" + Label(go) + "\"") + locked);
                 else if (go.GetComponent<TMP_Text>() is TMP_Text t && go.GetComponentInParent<Selectable>() == null) sb.AppendLine("  Text " + go.name + " \"" + t.text + "\"");
                 else if (go.GetComponent<Image>() is Image img && go.GetComponent<Selectable>() == null && go.GetComponentInParent<Selectable>() == null)
                     sb.AppendLine("  Image " + go.name + " " + ColorUtility.ToHtmlStringRGBA(img.color));
