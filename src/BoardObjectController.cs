@@ -90,6 +90,7 @@ public class BoardObjectController : MonoBehaviour
         // gehe alle gamobjects uns schau nach BoardObject compoents
         foreach (var obj in _allObjects.Values)
         {
+            if (obj == null) continue; // zerstört, aber nicht abgemeldet
             allObjs.Add(obj.GetComponent<BoardObject>());
         }
         return allObjs;

@@ -52,7 +52,7 @@ public class NetworkManager : MonoBehaviour
         };
         string jsonBody = JsonUtility.ToJson(data);
 
-        UnityWebRequest request = new UnityWebRequest(BaseUrl + endpoint, "POST");
+        using UnityWebRequest request = new UnityWebRequest(BaseUrl + endpoint, "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(jsonBody);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -68,8 +68,10 @@ public class NetworkManager : MonoBehaviour
             // Express/Supabase senden z.B. { "message": "Invalid password" }
             if (!string.IsNullOrEmpty(request.downloadHandler.text))
             {
-                // Wir fischen die Nachricht aus dem JSON raus
-                AuthResponseData errorResp = JsonUtility.FromJson<AuthResponseData>(request.downloadHandler.text);
+                // Wir fischen die Nachricht aus dem JSON raus (kein JSON, z.B. HTML-Fehlerseite eines Gateways: Verbindungsfehler)
+                AuthResponseData errorResp;
+                try { errorResp = JsonUtility.FromJson<AuthResponseData>(request.downloadHandler.text); }
+                catch (ArgumentException) { errorResp = new AuthResponseData { message = "Verbindungsfehler: " + request.error }; }
                 callback(errorResp.message, false);
             }
             else
@@ -117,7 +119,7 @@ public class NetworkManager : MonoBehaviour
         string jsonBody = JsonUtility.ToJson(payload);
 
         // POST Request an /save
-        UnityWebRequest request = new UnityWebRequest(BaseUrl + "/save", "POST");
+        using UnityWebRequest request = new UnityWebRequest(BaseUrl + "/save", "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(jsonBody);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -143,7 +145,7 @@ public class NetworkManager : MonoBehaviour
     // Liste der Saves holen (Metadaten)
     public IEnumerator GetCloudSaves(Action<List<CloudSaveMeta>> callback)
     {
-        UnityWebRequest request = UnityWebRequest.Get(BaseUrl + "/saves");
+        using UnityWebRequest request = UnityWebRequest.Get(BaseUrl + "/saves");
         request.SetRequestHeader("Authorization", "Bearer " + CurrentAuthToken);
         yield return request.SendWebRequest();
 

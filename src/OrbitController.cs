@@ -25,7 +25,8 @@ public class OrbitController : MonoBehaviour
         // Startrotation aus dem Transform übernehmen
         Vector3 currentObserversEuler = transform.eulerAngles;
         yRotation = currentObserversEuler.y;
-        xRotation = currentObserversEuler.x;
+        // Unity liefert 0..360: eine Neigung nach oben (z.B. 350) als -10 übernehmen, sonst klemmt Clamp sie auf 90
+        xRotation = currentObserversEuler.x > 180f ? currentObserversEuler.x - 360f : currentObserversEuler.x;
     }
 
     void OnEnable()
@@ -145,7 +146,7 @@ public class OrbitController : MonoBehaviour
         // Sonst springt die Kamera beim ersten Maus-Klick auf alte Interna zurück
         Vector3 euler = transform.eulerAngles;
         yRotation = euler.y;
-        xRotation = euler.x;
+        xRotation = euler.x > 180f ? euler.x - 360f : euler.x;
     }
 
 

@@ -106,6 +106,9 @@ public class PreviewController : MonoBehaviour
     private void OnDestroy()
     {
         if (_renderTexture != null)
+        {
             _renderTexture.Release();
+            Destroy(_renderTexture);
+        }
     }
 }

@@ -38,6 +38,7 @@ public class ProceduralRope : MonoBehaviour
         }
 
         centerX /= _points.Count;
+        centerX = transform.TransformPoint(centerX); // Punkte sind lokal: Mittelpunkt in Weltkoordinaten
 
         centerX.y = transform.position.y;
 

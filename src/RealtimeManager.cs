@@ -66,7 +66,9 @@ public class RealtimeManager : MonoBehaviour
 
         string url = $"{serverUrl}/{sessionGUID}?token={authToken}";
 
-        websocket = new WebSocket(url);
+        // Eine vorige Verbindung (Reconnect-Versuch oder anderer Raum) schließen, damit nur eine offen bleibt
+        if (websocket != null) _ = websocket.Close();
+        WebSocket socket = websocket = new WebSocket(url);
 
         websocket.OnOpen += () =>
         {
@@ -87,7 +89,8 @@ public class RealtimeManager : MonoBehaviour
         {
             Debug.Log("Verbindung verloren: " + e);
 
-            if (!_isReconnecting)
+            // Nur die aktuelle Verbindung: eine gewollt getrennte oder ersetzte startet keinen Reconnect
+            if (!_isReconnecting && websocket == socket)
             {
                 StartCoroutine(TryReconnect());
             }
@@ -300,7 +303,9 @@ public class RealtimeManager : MonoBehaviour
     {
         if (websocket != null)
         {
-            await websocket.Close();
+            WebSocket socket = websocket;
+            websocket = null; // beim Beenden keinen Reconnect
+            await socket.Close();
         }
     }
 
@@ -370,7 +375,9 @@ public class RealtimeManager : MonoBehaviour
     {
         if (websocket != null && websocket.State == WebSocketState.Open)
         {
-            await websocket.Close();
+            WebSocket socket = websocket;
+            websocket = null; // gewollt getrennt: OnClose startet keinen Reconnect
+            await socket.Close();
             Debug.Log("Verbindung getrennt.");
         }
     }

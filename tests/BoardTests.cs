@@ -205,6 +205,13 @@ public class BoardTests
         h.Run("key Alpha3; key Alpha2");
         Assert.Same(cameras.topDownCameraGO, Camera.main.gameObject);
         Assert.True(Shown(figure));
+
+        // A camera that starts looking up keeps its pitch on the first right drag.
+        GameObject up = new GameObject("up");
+        up.transform.rotation = Quaternion.Euler(-10f, 0f, 0f);
+        up.AddComponent<OrbitController>();
+        h.Run("wait 0.1; drag 1 " + P(Input.mousePosition) + " " + P(Input.mousePosition + new Vector3(200f, 0f, 0f)));
+        Assert.Equal(350f, up.transform.eulerAngles.x, 0);
     }
 
     [Fact]

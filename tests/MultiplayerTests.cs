@@ -121,6 +121,8 @@ public class MultiplayerTests
         client.Next(h, "clear_board");
         client.Next(h, "spawn");
         client.Next(h, "spawn");
+        // The load connects anew and closes the socket it had.
+        h.Until(() => h.Log.ToString().Contains("Verbindung verloren"));
     }
 
     [Fact]
@@ -198,5 +200,8 @@ public class MultiplayerTests
         host.Next(h, "request_state");
         host.Send(new ObjectUpdateMessage { type = "room_closed" });
         h.Until(() => h.Scene == "MainMenu");
+        // Both leave on purpose: the closed socket starts no reconnect.
+        h.Until(() => h.Log.ToString().Split("Verbindung verloren").Length > 2);
+        Assert.DoesNotContain("Coroutine couldn't be started", h.Log.ToString());
     }
 }

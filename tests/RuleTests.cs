@@ -52,6 +52,8 @@ public class RuleTests
         Assert.Equal(new Vector3(2, 0, 1), rope.transform.position);
         Assert.Equal(new Vector3(4, 1, 2), rope.transform.TransformPoint(rope.GetPoints()[1]));
         Assert.Equal(new Vector3(4, 0, 0), pole.transform.position);
+        rope.RecenterPivot();
+        Assert.Equal(new Vector3(2, 0, 1), rope.transform.position);
     }
 
     [Fact]
@@ -64,6 +66,7 @@ public class RuleTests
         Assert.Equal(2, controller.GetDistinctColorsOnBoard().Count);
         Object.Destroy(c);
         h.Frames(1);
+        Assert.Equal(2, controller.GetAllBoardObjects().Count);
         Assert.Equal(new List<Color> { Color.red }, controller.GetDistinctColorsOnBoard());
         Assert.Null(controller.GetObjectById("c"));
     }

@@ -1,4 +1,6 @@
 using System.Net;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using System.Net.Http;
 using System.Net.WebSockets;
 using UnityEngine;
@@ -48,6 +50,16 @@ public class StartTests
     public void LoginRefusesAWrongPasswordAndKeepsTokenLicenceAndSaveKey()
     {
         using Harness h = new Harness();
+        // A gateway's error page instead of the server's answer is a connection error, and the screen takes input again.
+        h.StopServer();
+        WebApplication gateway = WebApplication.Create();
+        gateway.Urls.Add(h.Url);
+        gateway.Run(c => { c.Response.StatusCode = 502; return c.Response.WriteAsync("<html>Bad Gateway</html>"); });
+        gateway.StartAsync().Wait();
+        h.Run("type Username bob; type Password secret; click Login");
+        h.Until(() => Status().StartsWith("Verbindungsfehler: HTTP/1.1 502"), 20);
+        gateway.StopAsync().Wait();
+        h.StartServer();
         SignIn(h, "bob");
         h.Restart();
         h.Run("type Username bob; type Password wrong; click Login");

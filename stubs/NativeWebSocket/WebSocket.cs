@@ -122,6 +122,7 @@ namespace NativeWebSocket
                 {
                     await _socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
                 }
+                else if (s == System.Net.WebSockets.WebSocketState.Connecting) _socket.Abort();
             }
             catch (Exception)
             {

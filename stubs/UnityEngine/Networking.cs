@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
         public override bool isDone { get { return m_Task.IsCompleted; } }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -53,6 +53,9 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, "DELETE"); }
 
         public void SetRequestHeader(string name, string value) { m_Headers[name] = value; }
+
+        // Unity frees the native request and its handlers here; the stand-in holds only managed buffers.
+        public void Dispose() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

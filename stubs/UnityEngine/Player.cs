@@ -147,6 +147,7 @@ namespace UnityEngine
                 {
                     if (o is GameObject go) DestroyNow(go);
                     else if (o is Component c && !c.m_Destroyed && c.m_GameObject != null) DestroyComponent(c);
+                    else if (!(o is Component)) o.m_Destroyed = true;
                 }
             }
             if (s_PendingScene >= 0)
