@@ -307,10 +307,10 @@ public class UIManager : MonoBehaviour
         BoardObjectData data = boardObject.Data;
         _originalName = data.objectName;
         _originalColor = data.color;
-        GameObject returnVariable = objectDatabase.GetPrefabById(data.prefabId);
-        if (returnVariable != null)
+        GameObject prefab = objectDatabase.GetPrefabById(data.prefabId);
+        if (prefab != null)
         {
-            previewController.ShowPreview(returnVariable, data.color, data.objectName);
+            previewController.ShowPreview(prefab, data.color, data.objectName);
         }
         
         propertiesPanel.SetActive(true);
@@ -415,11 +415,11 @@ public class UIManager : MonoBehaviour
         creationManager.StartCreation(prefabId);
         
         // 2. Wähle das Preview-Prefab aus und zeige es an.
-        GameObject returnVariable = objectDatabase.GetPrefabById(prefabId);
-        if (returnVariable != null)
+        GameObject prefab = objectDatabase.GetPrefabById(prefabId);
+        if (prefab != null)
         {
             previewController.ShowPreview(
-                returnVariable, 
+                prefab, 
                 creationManager.currentBlueprint.color,
                 creationManager.currentBlueprint.objectName
             );
