@@ -31,23 +31,23 @@ public class ProceduralRope : MonoBehaviour
         if (_points.Count == 0) return;
 
         // 1. Berechne den geometrischen Mittelpunkt (Durchschnittsposition)
-        Vector3 centerX = Vector3.zero;
+        Vector3 center = Vector3.zero;
         foreach (var p in _points)
         {
-            centerX += p;
+            center += p;
         }
 
-        centerX /= _points.Count;
-        centerX = transform.TransformPoint(centerX); // Punkte sind lokal: Mittelpunkt in Weltkoordinaten
+        center /= _points.Count;
+        center = transform.TransformPoint(center); // Punkte sind lokal: Mittelpunkt in Weltkoordinaten
 
-        centerX.y = transform.position.y;
+        center.y = transform.position.y;
 
         // 2. Berechne die Differenz: Wie weit weg ist der Pivot von der Mitte?
         // diff zeigt in die Richtung der Mitte
-        Vector3 diff = centerX - transform.position;
+        Vector3 diff = center - transform.position;
 
         // 3. Setze den Pivot (transform) auf den Mittelpunkt
-        transform.position = centerX;
+        transform.position = center;
 
         // 4. Verschiebe die Kontrollpunkte um den negativen Unterschied,
         // damit die Punkte relativ zum neuen Pivot gleich bleiben.

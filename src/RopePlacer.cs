@@ -106,8 +106,8 @@ public class RopePlacer : MonoBehaviour
         if (Physics.Raycast(ray, out hit, 200f, boardLayerMask))
         {
 
-            Vector3 rayonPoint = hit.point + Vector3.up * 1.05f;
-            _tempPoints.Add(rayonPoint);
+            Vector3 ropePoint = hit.point + Vector3.up * 1.05f;
+            _tempPoints.Add(ropePoint);
 
             GameObject newPole = Instantiate(polePrefab, hit.point, Quaternion.identity);
 
