@@ -101,10 +101,10 @@ public class CameraManager : MonoBehaviour
 
                 // place eye above the figure
                 float eyeYHeight = 2.65f * ourFigure.transform.localScale.y;
-                Vector3 spawnPosition = ourFigure.transform.position + new Vector3(0f, eyeYHeight, 0f);
+                Vector3 eyePosition = ourFigure.transform.position + new Vector3(0f, eyeYHeight, 0f);
                 
                 // place camera
-                firstPersonCameraGO.transform.position = spawnPosition;
+                firstPersonCameraGO.transform.position = eyePosition;
                 firstPersonCameraGO.transform.rotation = ourFigure.transform.rotation;
 
                 // reset look angles
@@ -134,8 +134,8 @@ public class CameraManager : MonoBehaviour
             GameObject ourFigure = _currentViewTarget;
             // Ego-Kamera per LateUpdate immer schön in der Figur
             float eyeYHeight = 2.65f * ourFigure.transform.localScale.y;
-            Vector3 spawnPosition = ourFigure.transform.position + new Vector3(0f, eyeYHeight, 0f);
-            firstPersonCameraGO.transform.position = spawnPosition;
+            Vector3 eyePosition = ourFigure.transform.position + new Vector3(0f, eyeYHeight, 0f);
+            firstPersonCameraGO.transform.position = eyePosition;
 
             // Manueller Maus-Look (HUD-Ausrichtung ohne Unity-Physik)
             if (Input.GetMouseButton(1))
