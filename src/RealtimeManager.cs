@@ -150,12 +150,12 @@ public class RealtimeManager : MonoBehaviour
                 TextMeshProUGUI txt = newObj.GetComponentInChildren<TextMeshProUGUI>(true);
                 if (txt != null) txt.text = boardObjData.objectName;
 
-                foreach (var renderer in newObj.GetComponentsInChildren<ColoredTag>())
+                foreach (var coloredTag in newObj.GetComponentsInChildren<ColoredTag>())
                 {
-                    var model = renderer.GetComponent<Renderer>();
-                    if (model != null)
+                    var rend = coloredTag.GetComponent<Renderer>();
+                    if (rend != null)
                     {
-                        model.material.color = boardObjData.color;
+                        rend.material.color = boardObjData.color;
                     }
                 }
 
@@ -255,10 +255,10 @@ public class RealtimeManager : MonoBehaviour
 
             else if (data.type == "delete")
             {
-                SelectionManager selMatch = FindObjectOfType<SelectionManager>();
-                if (selMatch != null && selMatch.SelectedObject == targetObj)
+                SelectionManager selMgr = FindObjectOfType<SelectionManager>();
+                if (selMgr != null && selMgr.SelectedObject == targetObj)
                 {
-                    selMatch.DeselectObject();
+                    selMgr.DeselectObject();
                 }
 
                 controller.UnregisterObject(data.objectId);

@@ -323,10 +323,10 @@ public class SaveLoadManager : MonoBehaviour
             part.GetComponent<Renderer>().material.color = data.color;
         }
         // Text beim Spawnen aktualisieren
-        TMPro.TextMeshProUGUI tag = obj.GetComponentInChildren<TMPro.TextMeshProUGUI>(true);
-        if (tag != null)
+        TMPro.TextMeshProUGUI label = obj.GetComponentInChildren<TMPro.TextMeshProUGUI>(true);
+        if (label != null)
         {
-            tag.text = data.objectName;
+            label.text = data.objectName;
         }
     }
 
@@ -462,7 +462,7 @@ public class SaveLoadManager : MonoBehaviour
                     // 1. Daten in einen String verwandeln (JSON)
                     string jsonPayload = JsonUtility.ToJson(savedObject);
 
-                    // 2. Über Ably schicken
+                    // 2. Über den RealtimeManager an den Raum schicken
                     RealtimeManager.Instance.SendSpawnUpdate(jsonPayload);
                 }
             }
